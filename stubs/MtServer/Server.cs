@@ -8,6 +8,7 @@ using Microsoft.Extensions.Logging;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using TrueCommerce.DataHub.Models;
 
@@ -29,9 +30,11 @@ namespace MtServer
 
             app.MapGet("/odata/ItemCollection", (HttpRequest request) =>
             {
-                // ProductCode eq '<literal>', with '' standing for '
-                string filter = request.Query["$filter"];
-                var code = filter.Substring("ProductCode eq '".Length).TrimEnd('\'').Replace("''", "'");
+                // ProductCode eq '<literal>', where '' stands for ' and a lone ' is a syntax error
+                var match = Regex.Match(request.Query["$filter"].ToString(), "^ProductCode eq '((?:[^']|'')*)'$");
+                if (!match.Success)
+                    return Results.BadRequest();
+                var code = match.Groups[1].Value.Replace("''", "'");
                 return Json(new { value = Items.Where(i => i.ProductCode == code) });
             });
 
