@@ -8,6 +8,8 @@ namespace Foundry.IntegrationGateway.Components.DatahubOrderWriter
 {
     public static class Web
     {
+        // One client for all calls, so connections are pooled and reused rather than left open.
+        static readonly HttpClient Client = new HttpClient();
 
         public static async Task<T> GetInvokeAsync<T>(string url, string root = null) where T : class
         {
@@ -67,8 +69,7 @@ namespace Foundry.IntegrationGateway.Components.DatahubOrderWriter
             }
 
 
-            // Each call creates its own HttpClient instance.
-            var response = await new HttpClient().SendAsync(request);
+            var response = await Client.SendAsync(request);
 
 
             // Any non-success status throws with the response body and payload, so callers never
