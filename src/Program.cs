@@ -34,10 +34,10 @@ namespace Foundry.IntegrationGateway.Components.DatahubOrderWriter
 
             _fromMq.ReadFromAsync(async payload =>
             {
-                string str = Encoding.Default.GetString(payload);
-                _fromMq.WriteTags(App<Settings>.Instance.EnrichInbound(_fromMq.Tags, str));
+                string body = Encoding.Default.GetString(payload);
+                _fromMq.WriteTags(App<Settings>.Instance.EnrichInbound(_fromMq.Tags, body));
 
-                var fulfillment = Utils.DeseSerializeFromJson<Fulfillment>(str, true);
+                var fulfillment = Utils.DeseSerializeFromJson<Fulfillment>(body, true);
 
                 for (int i = 0; i < fulfillment.FulfillmentLines.Count; i++)
                 {
