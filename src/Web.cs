@@ -59,9 +59,9 @@ namespace Foundry.IntegrationGateway.Components.DatahubOrderWriter
                 // The payload is serialized to a JSON string and then wrapped as the string
                 // property "value", so the body holds JSON inside a JSON string rather than a
                 // nested object.
-                var serializedData = Foundry.IntegrationGateway.Common.Utils.SerializeToStringJson(payload);
+                var serializedData = Utils.SerializeToStringJson(payload);
 
-                request.Content = new StringContent(Foundry.IntegrationGateway.Common.Utils.SerializeToStringJson(new
+                request.Content = new StringContent(Utils.SerializeToStringJson(new
                 {
                     value = serializedData
                 }), Encoding.UTF8, "application/json");
